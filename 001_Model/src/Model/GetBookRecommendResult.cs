@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace CustomEntity.Model
+{
+    public class GetBookRecommendResult
+    {
+        [JsonProperty("GetTop10RelationBooksResult")]
+        public BookByCollectionResult BookRecommendResult { get; set; }
+    }
+}
