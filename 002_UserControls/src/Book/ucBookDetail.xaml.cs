@@ -22,6 +22,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Bookworm.UserControls.ListBookByLib;
 using Bookworm.UserControls.Library;
+using Bookworm.UserControls.ListBook;
 using Bookworm.UserControls.ListBookByLib.PopUp;
 using System.IO;
 
@@ -270,6 +271,9 @@ namespace Bookworm.UserControls.Book
                 {
                     btnBorrow.Visibility = Visibility.Visible;
                     setActiveButton(btnBorrow, true);
+                    ViewPlaceHoldingResult viewPlaceHoldingResult = Bookworm.Utils.UtilContants.GetDataFromServices<ViewPlaceHoldingResult>(MainApp.currentLibrary.Domain + "/cbs/products/get.json/GetPlaceHolding/" + MainApp.LoggedUserToken, RequestMethod.GET, "");
+                    PlaceHolding placeHolding = viewPlaceHoldingResult != null ? viewPlaceHoldingResult.PlaceHoldingResult : null;
+                    (placeHolding != null && placeHolding.Books != null && placeHolding.Books.Exists(x => x.BookId == _productID) ? btnCancel : btnOrder).Visibility = Visibility.Visible;
                 }
                 else
                 {
@@ -908,7 +912,7 @@ namespace Bookworm.UserControls.Book
                     Directory.CreateDirectory(product_pdf.Forder);
                 k++;
             }
-            MainApp.dBSqlite.BulkInsertBookUrl(items);
+            MainApp.dBSqlite.BulkInsertBookUrl(items, product.ID);
         }
 
         async Task GetBookRecommend(object bookID)

@@ -1,4 +1,4 @@
-using Bookworm.Services;
+using Bookworm.UserControls.ListBook;
 using Bookworm.UserControls.Book;
 using Bookworm.UserControls.ListBookByLib;
 using Bookworm.UserControls.ListBookByLib.PopUp;

@@ -9,6 +9,7 @@ using Bookworm.Properties;
 using Bookworm.Utils;
 using Bookworm.UserControls.Book;
 using CustomEntity;
+using CustomEntity.Model;
 using static CustomEntity.Common;
 
 namespace Bookworm.UserControls.Book
@@ -24,7 +25,14 @@ namespace Bookworm.UserControls.Book
         {
             this._mainApp = mainApp;
             this.InitializeComponent();
-            this.LoadDataOrderBook();
+            if (mode == UcBookMode.Borrowed)
+            {
+                this.LoadDataBorrowBook();
+            }
+            else
+            {
+                this.LoadDataOrderBook();
+            }
         }
 
         private void BookCard_MouseEnter(object sender, MouseEventArgs e)
@@ -133,8 +141,8 @@ namespace Bookworm.UserControls.Book
         }
         public ViewHistoryBResult GetListBookFromService(string url, string token, string unitId)
         {
-            ViewHistoryBResult viewHistoryB = UtilContants.GetDataFromServices<ViewHistoryBResult>(string.Format(url + "/cbs/users/GetHistoryB/{0}/{1}", token, unitId), RequestMethod.GET, "");
-            return viewHistoryB;
+            ViewHistoryBServiceResult viewHistoryB = UtilContants.GetDataFromServices<ViewHistoryBServiceResult>(string.Format(url + "/cbs/users/GetHistoryB/{0}/{1}", token, unitId), RequestMethod.GET, "");
+            return viewHistoryB.ViewHistoryBResult;
         }
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -162,6 +170,7 @@ namespace Bookworm.UserControls.Book
                 string token = MainApp.LoggedUserToken;
 
                 ViewPlaceHoldingResult viewPlaceHoldingResult = UtilContants.GetDataFromServices<ViewPlaceHoldingResult>(string.Format("{0}{1}{2}", url, "/cbs/products/get.json/GetPlaceHolding/", token), RequestMethod.GET, "");
+                lvListBooksPlaceHolding.ItemsSource = viewPlaceHoldingResult.PlaceHoldingResult != null ? viewPlaceHoldingResult.PlaceHoldingResult.Books : null;
                 if (viewPlaceHoldingResult.PlaceHoldingResult == null ||
                     viewPlaceHoldingResult.PlaceHoldingResult.Books == null ||
                     viewPlaceHoldingResult.PlaceHoldingResult.Books.Count <= 0)
@@ -185,8 +194,24 @@ namespace Bookworm.UserControls.Book
 
         private void MnCancelPlaceHolding_Click(object sender, RoutedEventArgs e)
         {
-
-
+            try
+            {
+                if ((sender as MenuItem).DataContext is CustomEntity.Book)
+                {
+                    CustomEntity.Book book = (CustomEntity.Book)(sender as MenuItem).DataContext;
+                    string url = string.Format("{0}{1}{2}/{3}/{4}", MainApp.currentLibrary.Domain, "/cbs/products/CancelPlaceHold/", MainApp.LoggedUserToken, book.BookId, MainApp.currentLibrary.DonViID);
+                    CancelPlacingHoldServiceResult cancelPlacingHoldServiceResult = UtilContants.GetDataFromServices<CancelPlacingHoldServiceResult>(url, RequestMethod.GET, "");
+                    if (cancelPlacingHoldServiceResult != null && cancelPlacingHoldServiceResult.CancelPlacingHoldResult != null)
+                    {
+                        MessageBox.Show(Application.Current.MainWindow, cancelPlacingHoldServiceResult.CancelPlacingHoldResult.Message);
+                        this.LoadDataOrderBook();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                UtilContants.LogError(TAG, ex.Message, true);
+            }
         }
 
 

@@ -130,6 +130,9 @@ namespace Bookworm.UserControls
 
         private void UcEreader_Loaded(object sender, RoutedEventArgs e)
         {
+            displayBookPanel.Focus();
+            if (pdfrender.PageCount > 0)
+                SaveHighlight();
             loadBookReader();
         }
 
@@ -419,6 +422,7 @@ namespace Bookworm.UserControls
             else
             {
                 ClearPanelDisplayWrapper();
+                LoadNoteData(currentPageView.ToString());
                 icoClickable.Source = UtilContants.CreateImageSource("pack://application:,,,/images/btnClickable.png");
             }
         }
@@ -1067,6 +1071,8 @@ namespace Bookworm.UserControls
             if (pdfrender != null)
             {
                 scvReader.ScrollToTop();
+                if (k == 0 && pageNum != currentPageView)
+                    SaveHighlight();
                 inkHighlight.Strokes.Clear();
                 pdfrender.SetCurrentPage(pageNum - 1);
                 pdfrender.ScalePage(currentPercent);
@@ -1402,7 +1408,7 @@ namespace Bookworm.UserControls
                                 int lastPageViewed = UtilContants.GetLastViewPage(fileName);
                                 if (lastPageViewed <= 0 || lastPageViewed >= pdfrender.PageCount)
                                 {
-                                    GotoFirstPage();
+                                    GoToPage(1, 5);
                                 }
                                 else
                                 {
@@ -1414,7 +1420,7 @@ namespace Bookworm.UserControls
                                 int lastPageViewed = UtilContants.GetLastViewPage(fileName);
                                 if (lastPageViewed <= 0 || lastPageViewed >= pdfrender.PageCount)
                                 {
-                                    GotoFirstPage();
+                                    GoToPage(1, 5);
                                 }
                                 else
                                 {
@@ -1523,6 +1529,7 @@ namespace Bookworm.UserControls
                 totalPage = pdfrender.PageCount;
                 currentPageView = pdfrender.CurrentPage + 1;
                 MainApp.lastPageView = currentPageView;
+                UtilContants.SetLastViewPage(CurrentItem.Forder + MainApp.currentProCode + ".pdf", pdfrender.CurrentPage);
             }
             catch
             {
@@ -1651,6 +1658,7 @@ namespace Bookworm.UserControls
         {
             icoClickable.Source = UtilContants.CreateImageSource("pack://application:,,,/images/btnClickable.png");
             ClearPanelDisplayWrapper();
+            loaddedClickAble = false;
             beforeWidth = this.displayBookPanel.Width;
             beforeHeight = this.displayBookPanel.Height;
             currentPercent = currentPercent + ZOOM_STEP;
@@ -1668,6 +1676,7 @@ namespace Bookworm.UserControls
         {
             icoClickable.Source = UtilContants.CreateImageSource("pack://application:,,,/images/btnClickable.png");
             ClearPanelDisplayWrapper();
+            loaddedClickAble = false;
             beforeWidth = this.displayBookPanel.Width;
             beforeHeight = this.displayBookPanel.Height;
             currentPercent = currentPercent - ZOOM_STEP;
@@ -1693,6 +1702,7 @@ namespace Bookworm.UserControls
         private void SelectFile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ChangeFile = true;
+            SaveHighlight();
             ProductPdf temps = (ProductPdf)this.SelectFile.SelectedItem;
             CurrentItem = temps;
             pdfrender.Posittion = temps.FileTitle;

@@ -11,9 +11,7 @@ namespace Bookworm.UserControls.Library
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using BServices;
     using System.Data.SQLite;
-    using UserInterface;
     using System.IO;
     using Bookworm.Properties;
     using Newtonsoft.Json;
@@ -82,7 +80,7 @@ namespace Bookworm.UserControls.Library
                                     DonViID = book.DonViId
                                 };
                                 double seconLeft = DateTime.Now.Subtract(getDataDate).TotalSeconds;
-                                if ((book.RemainDate.Value - seconLeft >= 0 ? book.RemainDate.Value - seconLeft : 0) != 0)
+                                if (book.RemainDate.Value == -1 || (book.RemainDate.Value - seconLeft >= 0 ? book.RemainDate.Value - seconLeft : 0) != 0)
                                 {
                                     UtilContants.setCurrentLibrary(_mainApp, library);
                                     // Lấy thông tin thư viện

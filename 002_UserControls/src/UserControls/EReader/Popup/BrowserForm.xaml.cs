@@ -2,15 +2,13 @@ using System.Data.SQLite;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using AxWMPLib;
 using CefSharp;
 using CefSharp.Wpf;
 using Newtonsoft.Json;
+using Bookworm.AppCode;
 using Bookworm.Model;
 using Bookworm.Utils;
-using Bookworm.Paging;
 using QuizApp;
-using System.Web.Script.Serialization;
 namespace Bookworm.UserControls.Ereader.Popup
 {
     /// <summary>

@@ -27,8 +27,8 @@ namespace Bookworm.UserControls.Book.Controls
 
         public static readonly DependencyProperty UsernameProperty =
                 DependencyProperty.Register(
-            "UsernameProperty", typeof(string), typeof(UCComment)
-            , new PropertyMetadata(null)
+            "Username", typeof(string), typeof(UCComment)
+            , new PropertyMetadata(null, (d, e) => ((UCComment)d).txtUsername.Text = (string)e.NewValue)
             );
 
         public string Username
@@ -43,7 +43,7 @@ namespace Bookworm.UserControls.Book.Controls
         public static readonly DependencyProperty CommentProperty =
                 DependencyProperty.Register(
             "Comment", typeof(string), typeof(UCComment)
-            , new PropertyMetadata(null)
+            , new PropertyMetadata(null, (d, e) => ((UCComment)d).txtComment.Text = (string)e.NewValue)
             );
 
         public string Comment

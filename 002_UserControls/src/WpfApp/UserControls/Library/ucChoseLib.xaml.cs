@@ -92,6 +92,7 @@ namespace Bookworm.UserControls.Library
             try
             {
                 var libraries = GetLibrariesFromService();
+                InsertLibraryFromService(libraries);
 
                 if (libraries.Library.Count > 0)
                 {
@@ -107,7 +108,7 @@ namespace Bookworm.UserControls.Library
         public LibraryResult GetLibrariesFromService()
         {
             MainApp.haveIP = 2;
-            return UtilContants.GetDataFromServices<LibraryResult>("http://library-service.example/ServicesLibol/Service1.svc/cbs/libraries/getlib.json", Common.RequestMethod.GET);
+            return UtilContants.GetDataFromServices<LibraryResult>(Properties.Settings.Default.LibraryDirectoryUrl, Common.RequestMethod.GET);
         }
 
         /// <summary>

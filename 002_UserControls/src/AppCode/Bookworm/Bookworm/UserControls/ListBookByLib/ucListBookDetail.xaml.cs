@@ -1,8 +1,7 @@
 using Bookworm.AppCode;
-using Bookworm.UserControls.BookLib;
 using Bookworm.UserControls.ListBookByLib.PopUp;
 using Bookworm.Utils;
-using CustomEntity.Common;
+using static CustomEntity.Common;
 using CustomEntity.Model;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
@@ -31,7 +30,7 @@ namespace Bookworm.UserControls.ListBookByLib
         private List<Category> Categories = new List<Category>();
         private SortOrderBook sortOrderBook = SortOrderBook.TIMEDESC;
         private SearchBookMode SearchBookMode = SearchBookMode.BOOKLIST;
-        public List<BookData> Products { get; set; }
+        public List<Product> Products { get; set; }
 
         public ucListBookDetail(MainApp _mainApp, long _categoryID = 0, string sSearch="")
         {
@@ -69,9 +68,9 @@ namespace Bookworm.UserControls.ListBookByLib
         {
             try
             {
-                if (((FrameworkElement)sender).DataContext is BookData)
+                if (((FrameworkElement)sender).DataContext is Product)
                 {
-                    var p = (BookData)((FrameworkElement)sender).DataContext;
+                    var p = (Product)((FrameworkElement)sender).DataContext;
                     MainApp.currentProCode = p.ProductCode;
                     mainApp.RedirectBookDetail(p.ID, this);
                     mainApp.ucHeader.PreviousUserControl = this;
@@ -161,7 +160,7 @@ namespace Bookworm.UserControls.ListBookByLib
             {
                 try
                 {
-                    this.Dispatcher.Invoke(new Action(() => { mainApp.ProcessingDialog.HideHandlerDialog(); }));
+                    this.Dispatcher.Invoke(new Action(() => { mainApp.ProcessingDialog.ShowHandlerDialog(); }));
                     int state = 0;
                     int pageSize = 20;
                     int Language = int.Parse(MainApp.currentLibrary.ID.ToString());
@@ -171,7 +170,7 @@ namespace Bookworm.UserControls.ListBookByLib
                     string str = "1=1";
                     this.txtKeyword.Dispatcher.Invoke(() => str = (!string.IsNullOrEmpty(this.txtKeyword.Text)) ? HttpUtility.UrlDecode(this.txtKeyword.Text, System.Text.Encoding.UTF8) : "1=1");
 
-                    List<BookData> bookDatas = new List<BookData>();
+                    List<Product> bookDatas = new List<Product>();
                     string response = string.Empty;
                     int count = 0;
 
@@ -180,7 +179,7 @@ namespace Bookworm.UserControls.ListBookByLib
                         case SearchBookMode.BOOKLIST:
                             pageSize = 20;
                             response = $"{Domain}{"/cbs/products/Search/"}{str}{"/"}{order}{"/"}{state}{"/"}{(currentPageIndex + 1)}{"/"}{pageSize}{"/"}{Language}{"/"}{currentUserId}";
-                            var serviceResult = UtilContants.GetDataFromServices<SearchBookEngServiceResult>(response, RequestMethod.GET, "");
+                            var serviceResult = UtilContants.GetDataFromServices<SearchEngServiceResult>(response, RequestMethod.GET, "");
                             if (serviceResult != null)
                             {
                                 if (serviceResult.SearchResult != null && serviceResult.SearchResult.ProductList != null && serviceResult.SearchResult.ProductList.Count > 0)
@@ -195,7 +194,7 @@ namespace Bookworm.UserControls.ListBookByLib
                         case SearchBookMode.CATEGORY:
                             pageSize = 20;
                             response = $"{Domain}{"/cbs/products/Search/"}{str}{"/"}{order}{"/"}{state}{"/"}{(currentPageIndex + 1)}{"/"}{pageSize}{"/"}{Language}{"/"}{currentUserId}{"/"}{selectedCategoryID}";
-                            var serviceResultByCat = UtilContants.GetDataFromServices<SearchBookServiceResult>(response, RequestMethod.GET, "");
+                            var serviceResultByCat = UtilContants.GetDataFromServices<SearchProductServiceResult>(response, RequestMethod.GET, "");
                             if (serviceResultByCat != null)
                             {
                                 if (serviceResultByCat.SearchResult != null && serviceResultByCat.SearchResult.ProductList != null && serviceResultByCat.SearchResult.ProductList.Count > 0)
@@ -218,7 +217,7 @@ namespace Bookworm.UserControls.ListBookByLib
                     }
                     else
                     {
-                        this.txtCountResult.Dispatcher.Invoke(() => this.txtCountResult.Text = "1");
+                        this.txtCountResult.Dispatcher.Invoke(() => this.txtCountResult.Text = "0");
                         this.txtTotalPage.Dispatcher.Invoke(() => this.txtTotalPage.Text = "1");
                     }
 

@@ -1,6 +1,6 @@
 using Bookworm.AppCode;
 using Bookworm.Utils;
-using CustomEntity.Common;
+using static CustomEntity.Common;
 using CustomEntity.Model;
 using Ionic.Zip;
 using MaterialDesignThemes.Wpf;

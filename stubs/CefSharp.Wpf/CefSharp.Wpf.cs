@@ -1,0 +1,60 @@
+// Stand-in for the CefSharp.Wpf package (an embedded Chromium), which no registry serves here.
+// It shows the page in WPF's own WebBrowser and keeps the objects registered for the page's scripts.
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CefSharp
+{
+    public static class CefSharpSettings
+    {
+        public static bool LegacyJavascriptBindingEnabled { get; set; }
+    }
+}
+
+namespace CefSharp.Wpf
+{
+    public class ChromiumWebBrowser : ContentControl
+    {
+        private readonly WebBrowser browser = new WebBrowser();
+        private readonly Dictionary<string, object> jsObjects = new Dictionary<string, object>();
+        private string address;
+        private bool isBrowserInitialized;
+
+        public ChromiumWebBrowser()
+        {
+            Content = browser;
+            browser.LoadCompleted += (s, e) => SetInitialized();
+        }
+
+        public event DependencyPropertyChangedEventHandler IsBrowserInitializedChanged;
+
+        public string Address
+        {
+            get => address;
+            set
+            {
+                address = value;
+                if (!string.IsNullOrEmpty(value))
+                {
+                    browser.Navigate(new Uri(value, UriKind.RelativeOrAbsolute));
+                }
+            }
+        }
+
+        public void RegisterJsObject(string name, object objectToBind)
+        {
+            jsObjects[name] = objectToBind;
+        }
+
+        private void SetInitialized()
+        {
+            if (!isBrowserInitialized)
+            {
+                isBrowserInitialized = true;
+                IsBrowserInitializedChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(UIElement.IsEnabledProperty, false, true));
+            }
+        }
+    }
+}
