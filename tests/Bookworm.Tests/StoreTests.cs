@@ -61,10 +61,14 @@ namespace Bookworm.Tests
             Assert.False(db.GetBook(10).IsDownload);
 
             db.UpdateBookDownloaded("B10");
+            db.DeleteAllBooks(1);
+            db.InsertBooks(new List<Book> { NewBook(10, 1, "an") });
             Assert.True(db.GetBook(10).IsDownload);
 
             db.DeleteBorrowBook("B10");
             Assert.Null(db.GetBook(10));
+            db.InsertBooks(new List<Book> { NewBook(10, 1, "an") });
+            Assert.False(db.GetBook(10).IsDownload);
         }
 
         [Fact]
@@ -81,7 +85,12 @@ namespace Bookworm.Tests
             Library chosen = Assert.Single(reopened.GetLibraries());
             Assert.Equal("B2", chosen.Name);
 
+            reopened.UpdatetLibrariesChoosed(directory.Library[0]);
+            reopened.UpdatetLibrariesChoosed(directory.Library[1]);
+            Assert.Equal(new[] { 2, 1 }, reopened.GetLibraries().Select(l => l.ID));
+
             reopened.DeleteLib(2);
+            reopened.DeleteLib(1);
             reopened.InsertLibraries(directory);
             Assert.Empty(reopened.GetLibraries());
         }

@@ -22,8 +22,8 @@ namespace Bookworm.AppCode
             CREATE TABLE IF NOT EXISTS Library (ID INTEGER PRIMARY KEY, Name TEXT, Domain TEXT, DonViID INTEGER, Choosed INTEGER NOT NULL DEFAULT 0);
             CREATE TABLE IF NOT EXISTS Account (LibraryID INTEGER PRIMARY KEY, UserID INTEGER, UserName TEXT, Token TEXT, UserPassword TEXT, KeepLoggedIn INTEGER);
             CREATE TABLE IF NOT EXISTS Book (BookId INTEGER, BookCode TEXT, BookName TEXT, BookCover TEXT, Author TEXT, LibraryId INTEGER, LibraryName TEXT,
-                LibraryDomain TEXT, DonViId INTEGER, UserName TEXT, RemainDate REAL, GetDataDate TEXT, IsDownload INTEGER NOT NULL DEFAULT 0,
-                PRIMARY KEY (LibraryId, BookId, UserName));
+                LibraryDomain TEXT, DonViId INTEGER, UserName TEXT, RemainDate REAL, GetDataDate TEXT, PRIMARY KEY (LibraryId, BookId, UserName));
+            CREATE TABLE IF NOT EXISTS Download (BookCode TEXT PRIMARY KEY);
             CREATE TABLE IF NOT EXISTS BookUrl (ProductID INTEGER, ID INTEGER, CheckSum TEXT, FileSize INTEGER, FileTitle TEXT, Position INTEGER, Type TEXT,
                 Url TEXT, Link TEXT, Forder TEXT, Format TEXT, HaveZip INTEGER);
             CREATE TABLE IF NOT EXISTS BookMark (BookMarkID INTEGER PRIMARY KEY AUTOINCREMENT, BookCode TEXT, PageNumber INTEGER, UNIQUE (BookCode, PageNumber));
@@ -31,9 +31,10 @@ namespace Bookworm.AppCode
             CREATE TABLE IF NOT EXISTS Category (CategoryId INTEGER PRIMARY KEY, CategoryName TEXT, CategoryCode TEXT, ParentId INTEGER, CategoryOrder INTEGER);";
 
         private const string INSERT_BOOK = @"INSERT OR REPLACE INTO Book (BookId, BookCode, BookName, BookCover, Author, LibraryId, LibraryName, LibraryDomain, DonViId,
-            UserName, RemainDate, GetDataDate, IsDownload) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)";
+            UserName, RemainDate, GetDataDate) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)";
 
-        private const string SELECT_BOOK = "SELECT b.*, a.UserPassword FROM Book b LEFT JOIN Account a ON a.LibraryID = b.LibraryId AND a.UserName = b.UserName";
+        private const string SELECT_BOOK = @"SELECT b.*, a.UserPassword, EXISTS (SELECT 1 FROM Download d WHERE d.BookCode = b.BookCode) AS IsDownload
+            FROM Book b LEFT JOIN Account a ON a.LibraryID = b.LibraryId AND a.UserName = b.UserName";
 
         private const string INSERT_BOOK_URL = @"INSERT INTO BookUrl (ProductID, ID, CheckSum, FileSize, FileTitle, Position, Type, Url, Link, Forder, Format, HaveZip)
             VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)";
@@ -53,11 +54,11 @@ namespace Bookworm.AppCode
 
         #region Libraries
         /// <summary>
-        /// Lấy các thư viện người dùng đã chọn.
+        /// Lấy các thư viện người dùng đã chọn, thư viện chọn sau cùng đứng đầu.
         /// </summary>
         public List<Library> GetLibraries()
         {
-            return Query("SELECT ID, Name, Domain, DonViID FROM Library WHERE Choosed = 1 ORDER BY ID", r => new Library
+            return Query("SELECT ID, Name, Domain, DonViID FROM Library WHERE Choosed > 0 ORDER BY Choosed DESC", r => new Library
             {
                 ID = Convert.ToInt32(r["ID"]),
                 Name = r["Name"] as string,
@@ -81,8 +82,8 @@ namespace Bookworm.AppCode
         /// </summary>
         public void UpdatetLibrariesChoosed(Library library)
         {
-            Execute(@"INSERT INTO Library (ID, Name, Domain, DonViID, Choosed) VALUES (@p0, @p1, @p2, @p3, 1)
-                ON CONFLICT (ID) DO UPDATE SET Choosed = 1", library.ID, library.Name, library.Domain, library.DonViID);
+            Execute(@"INSERT INTO Library (ID, Name, Domain, DonViID, Choosed) VALUES (@p0, @p1, @p2, @p3, (SELECT IFNULL(MAX(Choosed), 0) + 1 FROM Library))
+                ON CONFLICT (ID) DO UPDATE SET Choosed = excluded.Choosed", library.ID, library.Name, library.Domain, library.DonViID);
         }
 
         /// <summary>
@@ -144,7 +145,7 @@ namespace Bookworm.AppCode
         {
             string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             ExecuteAll(INSERT_BOOK, books, b => new object[] { b.BookId, b.BookCode, b.BookName, b.BookCover, b.Author, b.LibraryId, b.LibraryName,
-                b.LibraryDomain, b.DonViId, b.UserName, b.RemainDate, string.IsNullOrEmpty(b.GetDataDate) ? now : b.GetDataDate, b.IsDownload });
+                b.LibraryDomain, b.DonViId, b.UserName, b.RemainDate, string.IsNullOrEmpty(b.GetDataDate) ? now : b.GetDataDate });
         }
 
         /// <summary>
@@ -174,11 +175,11 @@ namespace Bookworm.AppCode
         }
 
         /// <summary>
-        /// Xóa sách đã trả hoặc hết hạn.
+        /// Xóa sách đã trả hoặc hết hạn, cùng dấu đã tải.
         /// </summary>
         public void DeleteBorrowBook(string code)
         {
-            Execute("DELETE FROM Book WHERE BookCode = @p0", code);
+            Execute("DELETE FROM Book WHERE BookCode = @p0; DELETE FROM Download WHERE BookCode = @p0", code);
         }
 
         /// <summary>
@@ -190,11 +191,11 @@ namespace Bookworm.AppCode
         }
 
         /// <summary>
-        /// Đánh dấu sách đã tải xong.
+        /// Đánh dấu sách đã tải xong; dấu này còn qua lần đồng bộ lại sách mượn.
         /// </summary>
         public void UpdateBookDownloaded(string code)
         {
-            Execute("UPDATE Book SET IsDownload = 1 WHERE BookCode = @p0", code);
+            Execute("INSERT OR IGNORE INTO Download (BookCode) VALUES (@p0)", code);
         }
         #endregion
 
