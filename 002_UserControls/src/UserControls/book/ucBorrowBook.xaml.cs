@@ -153,6 +153,12 @@ namespace Bookworm.UserControls.Book
 
             ViewHistoryBResult viewHistoryB = GetListBookFromService(url, token, unitId);
             List<CustomEntity.Book> books = new List<CustomEntity.Book>();
+            if (viewHistoryB != null && viewHistoryB.HistoryList != null)
+            {
+                books = viewHistoryB.HistoryList.FindAll(x => x.BookId != 0);
+                MainApp.dBSqlite.DeleteAllBooks(MainApp.currentLibrary.ID);
+                MainApp.dBSqlite.InsertBooks(books);
+            }
             return viewHistoryB;
         }
 
