@@ -742,6 +742,7 @@ namespace Bookworm.UserControls.Book
                     Product product = (Product)((FrameworkElement)sender).DataContext;
                     MainApp.currentProCode = product.ProductCode;
                     _productID = product.ID;
+                    BienChung.DataID = product.ID;
                     LoadDataBookDetail();
                 }
             }

@@ -42,7 +42,9 @@ namespace Bookworm.Properties
             catch (Exception)
             {
             }
-            return new Settings();
+            var settings = new Settings();
+            settings.Save();
+            return settings;
         }
     }
 }

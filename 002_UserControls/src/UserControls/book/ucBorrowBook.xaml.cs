@@ -25,6 +25,7 @@ namespace Bookworm.UserControls.Book
         {
             this._mainApp = mainApp;
             this.InitializeComponent();
+            _mainApp.ucHeader.ActivedUC = this.GetType().Name;
             if (mode == UcBookMode.Borrowed)
             {
                 this.LoadDataBorrowBook();

@@ -1484,6 +1484,8 @@ namespace Bookworm.UserControls
                 note.BookID = MainApp.currentProCode;
                 note.PageNumber = MainApp.lastPageView.ToString();
                 MainApp.dBSqlite.UpdateNote(note);
+                listNote.RemoveAll(x => x.ID == note.ID);
+                listNote.Add(note);
                 UIElement currentElement = null;
                 foreach (var item in displayBookPanel.Children)
                 {

@@ -557,7 +557,7 @@ namespace Bookworm.UserControls.Library
                         MessageBox.Show(Application.Current.MainWindow, bookextendServices.BookextendResult.Message, "Thông báo");
                         if (bookextendServices.BookextendResult.VMCode.Equals("GT01"))
                         {
-                            this.GetAllListBooks(TAG);
+                            this.LoadBookReceived();
                         }
                     }
                 }

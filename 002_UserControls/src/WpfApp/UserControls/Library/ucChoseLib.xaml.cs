@@ -49,6 +49,7 @@ namespace Bookworm.UserControls.Library
             {
                 var library = (CustomEntity.Library)parent.DataContext;
                 MainApp.dBSqlite.UpdatetLibrariesChoosed(library);
+                GetLibraryChoose();
                 if (MainApp.currentLibrary == null || (library.ID != MainApp.currentLibrary.ID))
                 {
                     if (mainApp.ucHeader.btnLibrary.Visibility == Visibility.Collapsed)
@@ -117,10 +118,7 @@ namespace Bookworm.UserControls.Library
         private void GetLibraryChoose()
         {
             var libraryResult = MainApp.dBSqlite.GetLibraries();
-            if (libraryResult.Count > 0)
-            {
-                lvLibraryCurrent.ItemsSource = libraryResult;
-            }
+            lvLibraryCurrent.ItemsSource = libraryResult;
         }
         private void InsertLibraryFromService(LibraryResult libraryResult)
         {
