@@ -131,6 +131,7 @@ namespace MaterialDesignThemes.Wpf
 
         private readonly ContentPresenter text = new ContentPresenter { VerticalAlignment = VerticalAlignment.Center };
         private readonly Button action = new Button { Margin = new Thickness(8, 0, 0, 0) };
+        private readonly DockPanel panel;
 
         public SnackbarMessage()
         {
@@ -139,12 +140,9 @@ namespace MaterialDesignThemes.Wpf
             panel.Children.Add(action);
             panel.Children.Add(text);
             action.Click += (s, e) => RaiseEvent(new RoutedEventArgs(ActionClickEvent, this));
-            Template = null;
             AddVisualChild(panel);
             this.panel = panel;
         }
-
-        private readonly DockPanel panel;
 
         public object ActionContent
         {
