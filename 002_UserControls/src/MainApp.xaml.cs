@@ -115,6 +115,7 @@ namespace Bookworm
         /// </summary>
         public void closeEventClose()
         {
+            closeWindow?.Invoke(this, EventArgs.Empty);
             closeWindow = null;
             closeUcreader = null;
             Closing -= MainApp_Closing;

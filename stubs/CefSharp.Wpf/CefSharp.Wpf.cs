@@ -38,9 +38,21 @@ namespace CefSharp.Wpf
                 address = value;
                 if (!string.IsNullOrEmpty(value))
                 {
-                    browser.Navigate(new Uri(value, UriKind.RelativeOrAbsolute));
+                    browser.Navigate(ToUri(value));
                 }
             }
+        }
+
+        // A local path keeps its query and fragment: C:\www\page.html?a=1#b -> file:///C:/www/page.html?a=1#b
+        private static Uri ToUri(string value)
+        {
+            Uri uri = new Uri(value, UriKind.RelativeOrAbsolute);
+            int cut = value.IndexOfAny(new[] { '?', '#' });
+            if (cut < 0 || !uri.IsAbsoluteUri || !uri.IsFile)
+            {
+                return uri;
+            }
+            return new Uri(new Uri(value.Substring(0, cut)).AbsoluteUri + value.Substring(cut).Replace("\\", "%5C"));
         }
 
         public void RegisterJsObject(string name, object objectToBind)

@@ -63,6 +63,20 @@ namespace Bookworm.Tests
         }
 
         [Fact]
+        public void Start_PutsTheExercisePageWhereTheReaderOpensIt()
+        {
+            string www = Path.Combine(Common.FOLDER_QUIZ_CACHE, "www");
+            if (Directory.Exists(www))
+            {
+                Directory.Delete(www, true);
+            }
+
+            AppUtils.initTempFolders();
+
+            Assert.Contains("location.search", File.ReadAllText(Path.Combine(www, "startexercise.html")));
+        }
+
+        [Fact]
         public void LastViewPage_IsKeptPerBookFileAndReadBack()
         {
             Directory.CreateDirectory(Common.FOLDER_TEMP_READER);

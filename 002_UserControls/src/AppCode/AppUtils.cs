@@ -41,6 +41,17 @@ namespace Bookworm.AppCode
             Directory.CreateDirectory(Common.FOLDER_DOWLOAD_PRODUCT);
             Directory.CreateDirectory(Common.FOLDER_QUIZ_CACHE);
             Directory.CreateDirectory(Common.FOLDER_TEMP_READER);
+            string quizWeb = Path.Combine(Common.FOLDER_QUIZ_CACHE, "www");
+            if (!Directory.Exists(quizWeb))
+            {
+                // Trang bài tập đi kèm chương trình (thư mục www bên cạnh tệp chạy).
+                string[] files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "www"));
+                Directory.CreateDirectory(quizWeb);
+                foreach (string file in files)
+                {
+                    File.Copy(file, Path.Combine(quizWeb, Path.GetFileName(file)));
+                }
+            }
         }
 
         /// <summary>

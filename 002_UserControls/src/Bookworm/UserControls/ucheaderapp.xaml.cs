@@ -272,6 +272,9 @@ namespace Bookworm.UserControls
             SetTabs();
             if (UCReader != null)
             {
+                BienChung.DataID = (int)ReadingBook.BookId;
+                MainApp.currentProCode = ReadingBook.BookCode;
+                MainApp.currentProName = ReadingBook.BookName;
                 MainApp.RedirectToPage(UCReader);
                 ActivedUC = "ucEreader";
                 return;

@@ -1460,8 +1460,12 @@ namespace Bookworm.UserControls
 
         public void SaveHighlight()
         {
-            string folder = string.Format(@"{0}{1}\{2}", CurrentItem.Forder, MainApp.currentProCode, "Ink");
-            string file = string.Format(@"{0}{1}\{2}\{3}.ifs", CurrentItem.Forder, MainApp.currentProCode, "Ink", currentPageView);
+            if (!Directory.Exists(CurrentItem.Forder))
+            {
+                return; // Sách đã trả: thư mục của sách đã bị xóa.
+            }
+            string folder = string.Format(@"{0}{1}\{2}", CurrentItem.Forder, BookCode, "Ink");
+            string file = string.Format(@"{0}{1}\{2}\{3}.ifs", CurrentItem.Forder, BookCode, "Ink", currentPageView);
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
@@ -1581,6 +1585,7 @@ namespace Bookworm.UserControls
             int valueSlider = Convert.ToInt32(this.sldPageSeek.Value);
             GoToPage(valueSlider, 0);
             startDragThumb = false;
+            startClickSlider = false;
         }
 
         private void SldPageSeek_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
