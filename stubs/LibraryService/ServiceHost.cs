@@ -61,7 +61,7 @@ namespace LibraryService
             library.MapGet("/cbs/products/Search/{keyword}/{order}/{state}/{page}/{pageSize}/{libraryId}/{token}", (string lib, string keyword, int order, int page, int pageSize) =>
                 Json(new SearchEngServiceResult { SearchResult = data.Search(L(lib), keyword, order, page, pageSize, null) }));
             library.MapGet("/cbs/products/Search/{keyword}/{order}/{state}/{page}/{pageSize}/{libraryId}/{token}/{categoryId}", (string lib, string keyword, int order, int page, int pageSize, long categoryId) =>
-                Json(new SearchProductServiceResult { SearchResult = data.Search(L(lib), keyword, order, page, pageSize, categoryId) }));
+                Json(new SearchProductServiceResult { SearchResult = data.Search(L(lib), keyword, order, page, pageSize, categoryId == 0 ? null : categoryId) }));
             library.MapGet("/cbs/products/getinfo.json/{productId}/{donViId}", (string lib, int productId) => Json(new GetProductByIDResult { ProductDetailResult = data.Product(L(lib), productId) }));
             library.MapGet("/cbs/products/get.json/GetTopRelationBook/{productId}/{token}", (string lib, int productId) => Json(new GetBookRecommendResult { BookRecommendResult = data.Related(L(lib), productId) }));
 

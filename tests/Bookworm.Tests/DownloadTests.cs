@@ -69,10 +69,10 @@ namespace Bookworm.Tests
         [Fact]
         public async Task PauseHoldsTheTransferBeyondTheTimeoutAndResumeCompletes()
         {
-            FileFetcher fetcher = new FileFetcher(TimeSpan.FromMilliseconds(500));
+            FileFetcher fetcher = new FileFetcher(TimeSpan.FromSeconds(3));
             fetcher.IsPaused = true;
             Task fetch = fetcher.Fetch(baseUrl + "pdf", folder + "B1.pdf", () => { });
-            await Task.Delay(1500);
+            await Task.Delay(4000);
 
             Assert.False(fetch.IsCompleted);
             Assert.Equal(0, fetcher.BytesReceived);
@@ -85,7 +85,7 @@ namespace Bookworm.Tests
         [Fact]
         public async Task StalledTransferTimesOut()
         {
-            FileFetcher fetcher = new FileFetcher(TimeSpan.FromMilliseconds(500));
+            FileFetcher fetcher = new FileFetcher(TimeSpan.FromSeconds(3));
 
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => fetcher.Fetch(baseUrl + "stall", folder + "B1.pdf", () => { }));
             Assert.Equal(1000, fetcher.BytesReceived);

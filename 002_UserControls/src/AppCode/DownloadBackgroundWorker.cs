@@ -119,6 +119,7 @@ namespace Bookworm.AppCode
             catch (Exception ex)
             {
                 UtilContants.LogError(TAG, ex.Message);
+                IsTimeoutRequest = true;
                 SetStatus("Tải không thành công");
                 Raise(Canceled);
                 Raise(FileDownloadStopped);

@@ -593,6 +593,10 @@ namespace Bookworm.UserControls.Book
                     if (bookextendService == null || bookextendService.BookextendResult == null || !bookextendService.BookextendResult.VMCode.Equals("LG02"))
                     {
                         MessageBox.Show(bookextendService.BookextendResult.Message);
+                        if (bookextendService.BookextendResult.VMCode.Equals("GT01"))
+                        {
+                            saveBookAfterBorrow();
+                        }
                         ConfigButtonControl();
                     }
                     else if (MainApp.IsKeepLoggedIn || Bookworm.Utils.UtilContants.ShowMessage(bookextendService.BookextendResult.Message, "Đăng nhập lại", "Hủy bỏ"))
@@ -815,7 +819,7 @@ namespace Bookworm.UserControls.Book
                 string toDeleteFolder = String.Format(@"{0}\{1}\", FOLDER_UNZIP, MainApp.currentProCode);
                 if (Directory.Exists(toDeleteFolder))
                 {
-                    Directory.Delete(toDeleteFolder);
+                    UtilContants.DeleteDirectory(toDeleteFolder);
                 }
                 btnDownload.IsEnabled = true;
                 btnPaused.Visibility = Visibility.Collapsed;
@@ -908,7 +912,7 @@ namespace Bookworm.UserControls.Book
                 {
                     product_pdf.HaveZip = 1;
                 }
-                product_pdf.Forder = (FOLDER_UNZIP + "/" + product.ProductCode + "_" + k + "/").Replace(@"\/", @"\").Replace(@"/\", @"\");
+                product_pdf.Forder = (FOLDER_UNZIP + "/" + product.ProductCode + "/" + product.ProductCode + "_" + k + "/").Replace(@"\/", @"\").Replace(@"/\", @"\");
                 if (!Directory.Exists(product_pdf.Forder))
                     Directory.CreateDirectory(product_pdf.Forder);
                 k++;

@@ -54,13 +54,14 @@ namespace Bookworm.UserControls.Book
                 {
                     CustomEntity.Book book = (CustomEntity.Book)((FrameworkElement)sender).DataContext;
 
-                    if (!Directory.Exists(CustomEntity.Common.FOLDER_UNZIP + book.BookCode))
+                    if (!book.IsDownload)
                     {
                         MainApp.currentProCode = book.BookCode;
                         _mainApp.RedirectBookDetail(int.Parse(book.BookId.ToString()), this);
                     }
                     else
                     {
+                        BienChung.DataID = int.Parse(book.BookId.ToString());
                         MainApp.currentProCode = book.BookCode;
                         MainApp.currentProName = book.BookName;
 
@@ -124,7 +125,7 @@ namespace Bookworm.UserControls.Book
             {
                 foreach (var item in listBooks)
                 {
-                    if (Directory.Exists(CustomEntity.Common.FOLDER_UNZIP + item.BookCode))
+                    if (item.IsDownload)
                     {
                         item.VisibleDownloadIcon = "Hidden";
                     }
