@@ -119,7 +119,7 @@ namespace Bookworm.UserControls.Book
             set
             {
                 _coQuanBanHanh = value;
-                OnPropertyChanged("NgayHieuLuc");
+                OnPropertyChanged("CoQuanBanHanh");
             }
         }
         public string Publisher
@@ -312,9 +312,9 @@ namespace Bookworm.UserControls.Book
         {
             string url = string.Format("{0}{1}{2}/{3}/{4}/{5}/{6}", MainApp.currentLibrary.Domain.ToString(), "/cbs/User/Payment/", MainApp.LoggedUserToken, _productID, _uniqueNameDevice, MainApp.currentLibrary.DonViID, MainApp.currentLibrary.ID);
             BookBorrowsServiceResult bookBorrowService = Bookworm.Utils.UtilContants.GetDataFromServices<BookBorrowsServiceResult>(url, RequestMethod.GET, "");
-            if (bookBorrowService != null && bookBorrowService.BookBorrowsResult != null && !bookBorrowService.BookBorrowsResult.VMCode.Equals("MS01"))
+            if (bookBorrowService == null || bookBorrowService.BookBorrowsResult == null || !bookBorrowService.BookBorrowsResult.VMCode.Equals("MS01"))
             {
-                MessageBox.Show(Application.Current.MainWindow, bookBorrowService.BookBorrowsResult.Message);
+                MessageBox.Show(Application.Current.MainWindow, bookBorrowService?.BookBorrowsResult?.Message ?? string.Empty);
             }
             else
             {
@@ -354,7 +354,7 @@ namespace Bookworm.UserControls.Book
                     }
                     else if (MainApp.IsKeepLoggedIn || Bookworm.Utils.UtilContants.ShowMessage(bookBorrowService.BookBorrowsResult.Message, "Đăng nhập lại", "Hủy bỏ"))
                     {
-                        url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", MainApp.LoggedUserName, MainApp.UserPassword);
+                        url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", Uri.EscapeDataString(MainApp.LoggedUserName), Uri.EscapeDataString(MainApp.UserPassword));
                         AccountResult result = Bookworm.Utils.UtilContants.GetDataFromServices<AccountResult>(url, RequestMethod.GET, "");
                         if (!result.Account.Message.VMCode.Equals("LG01"))
                         {
@@ -601,7 +601,7 @@ namespace Bookworm.UserControls.Book
                     }
                     else if (MainApp.IsKeepLoggedIn || Bookworm.Utils.UtilContants.ShowMessage(bookextendService.BookextendResult.Message, "Đăng nhập lại", "Hủy bỏ"))
                     {
-                        url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", MainApp.LoggedUserName, MainApp.UserPassword);
+                        url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", Uri.EscapeDataString(MainApp.LoggedUserName), Uri.EscapeDataString(MainApp.UserPassword));
                         AccountResult result = Bookworm.Utils.UtilContants.GetDataFromServices<AccountResult>(url, RequestMethod.GET, "");
                         if (!result.Account.Message.VMCode.Equals("LG01"))
                         {
@@ -816,7 +816,7 @@ namespace Bookworm.UserControls.Book
             if (downloadbg.IsTimeoutRequest)
             {
                 MainApp.ListCacheDownloadBook.Remove(MainApp.ListCacheDownloadBook[0]);
-                string toDeleteFolder = String.Format(@"{0}\{1}\", FOLDER_UNZIP, MainApp.currentProCode);
+                string toDeleteFolder = String.Format(@"{0}\{1}\", FOLDER_UNZIP, downloadbg.ProductCode);
                 if (Directory.Exists(toDeleteFolder))
                 {
                     UtilContants.DeleteDirectory(toDeleteFolder);
@@ -827,6 +827,8 @@ namespace Bookworm.UserControls.Book
                 pnlProgressDownload.Visibility = Visibility.Collapsed;
                 txtDownloadStatus.Visibility = Visibility.Collapsed;
                 pgbDownloadBook.Value = 0;
+                if (MainApp.ListCacheDownloadBook.Count > 0)
+                    CallDownload(MainApp.ListCacheDownloadBook[0]);
             }
 
         }
@@ -885,7 +887,7 @@ namespace Bookworm.UserControls.Book
                 }
                 else if (MainApp.IsKeepLoggedIn || Bookworm.Utils.UtilContants.ShowMessage(checkDownloadServiceResult.CheckDownloadsResult.Message, "Đăng nhập lại", "Hủy bỏ"))
                 {
-                    url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", MainApp.LoggedUserName, MainApp.UserPassword);
+                    url = string.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain.ToString(), "/loginrs/", Uri.EscapeDataString(MainApp.LoggedUserName), Uri.EscapeDataString(MainApp.UserPassword));
                     AccountResult result = Bookworm.Utils.UtilContants.GetDataFromServices<AccountResult>(url, RequestMethod.GET, "");
                     if (!result.Account.Message.VMCode.Equals("LG01"))
                     {
@@ -899,7 +901,12 @@ namespace Bookworm.UserControls.Book
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Bookworm.Utils.UtilContants.LogError(TAG, ex.Message, true);
+                EnableAllButton();
+                txtDownloadStatus.Visibility = Visibility.Collapsed;
+            }
         }
 
         private void InsertBookurl(List<ProductPdf> items, ProductDetail product)
@@ -1219,12 +1226,12 @@ namespace Bookworm.UserControls.Book
 
         private void UcHeader_BtnBack_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_parentForm is ucListBookDetail && DataContext is ProductDetail)
+            if (_parentForm is ucListBookDetail && currentBookData != null)
             {
-                ProductDetail product = (ProductDetail)DataContext;
+                ProductDetail product = currentBookData;
                 _mainApp.RedirectToListBookDetail(product.CategoryID);
             }
-            if (_parentForm is ucListBook && DataContext is ProductDetail)
+            if (_parentForm is ucListBook && currentBookData != null)
             {
                 _mainApp.RedirectToListBook();
             }

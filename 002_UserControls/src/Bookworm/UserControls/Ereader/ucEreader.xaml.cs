@@ -607,7 +607,7 @@ namespace Bookworm.UserControls
                 {
                     var data = (CustomEntity.AdditionalJsonTypes.AdditionalContent)((FrameworkElement)sender).DataContext;
                     GoToPage(data.PageNumber, 0);
-                    string path = string.Format(@"{0}{1}\{1}\{2}",
+                    string path = string.Format(@"{0}{1}\{2}",
                                                          CurrentItem.Forder,
                                                          MainApp.currentProCode,
                                                          data.SourceData).Replace(@"/", @"\").Replace(@"/\", @"\").Replace(@"\/", @"\");
@@ -1614,7 +1614,7 @@ namespace Bookworm.UserControls
             if (((FrameworkElement)sender).DataContext is CustomEntity.AdditionalJsonTypes.AdditionalContent)
             {
                 var data = (CustomEntity.AdditionalJsonTypes.AdditionalContent)((FrameworkElement)sender).DataContext;
-                string path = string.Format(@"{0}{1}\{1}\{2}",
+                string path = string.Format(@"{0}{1}\{2}",
                                                             CurrentItem.Forder,
                                                            MainApp.currentProCode,
                                                            data.SourceData).Replace(@"/", @"\").Replace(@"/\", @"\").Replace(@"\/", @"\");

@@ -197,6 +197,7 @@ namespace Bookworm.UserControls.Library
                             {
                                 _mainApp.RedirectToListBook();
                             }
+                            return;
                         }
                         else if (!Directory.Exists(Common.FOLDER_UNZIP + book.BookCode))
                         {
@@ -212,6 +213,7 @@ namespace Bookworm.UserControls.Library
                             _mainApp.ucHeader.PreviousUserControl = this;
                             _mainApp.ucHeader.ActivedUC = this.GetType().Name;
                             _mainApp.RedirectBookDetail(int.Parse(book.BookId.ToString()), this);
+                            return;
                         }
 
                         BienChung.DataID = int.Parse(book.BookId.ToString());
@@ -290,10 +292,11 @@ namespace Bookworm.UserControls.Library
                     if (result.CheckOfflineResult.ValidateMessage.VMCode == "LG02")
                     {
                         // Thực hiện đăng nhập lại nếu đồng ý
-                        UtilContants.ReloginUser(book.UserName, book.Password);
-
-                        // Kiểm tra lại thông tin sách
-                        this.CheckStatusBook(book);
+                        if (UtilContants.ReloginUser(book.UserName, book.Password).Equals("LG01"))
+                        {
+                            // Kiểm tra lại thông tin sách
+                            isContinueRead = this.CheckStatusBook(book);
+                        }
                     }
                     else if (result.CheckOfflineResult.ValidateMessage.VMCode == "CO04")
                     {
@@ -496,12 +499,14 @@ namespace Bookworm.UserControls.Library
         /// <param name="unitId">Đơn vị lấy dữ liệu</param>
         public ViewHistoryBResult InsertBookFromServiceToDatabase(string url, string unitId)
         {
-            // Xóa dữ liệu sách mượn chưa lưu trước đó trên Database.
-            MainApp.dBSqlite.DeleteAllBooks(MainApp.currentLibrary.ID);
-
             // Lấy danh sách sách từ server.
             ViewHistoryBResult viewHistoryBResult = this.GetListBookFromService(url, unitId);
             List<CustomEntity.Book> books = new List<CustomEntity.Book>();
+            if (viewHistoryBResult.HistoryList != null)
+            {
+                // Xóa dữ liệu sách mượn chưa lưu trước đó trên Database.
+                MainApp.dBSqlite.DeleteAllBooks(MainApp.currentLibrary.ID);
+            }
             if (viewHistoryBResult.HistoryList != null && viewHistoryBResult.HistoryList.Count > 0)
             {
                 books = viewHistoryBResult.HistoryList.FindAll(x => x.BookId != 0);

@@ -53,7 +53,7 @@ namespace Bookworm.UserControls.ListBookByLib.PopUp
                 }
                 else
                 {
-                    var result = UtilContants.GetDataFromServices<AccountResult>($"{MainApp.currentLibrary.Domain}{"/loginrs/"}{UserName}{"/"}{UserPass}", RequestMethod.GET, "");
+                    var result = UtilContants.GetDataFromServices<AccountResult>($"{MainApp.currentLibrary.Domain}{"/loginrs/"}{Uri.EscapeDataString(UserName)}{"/"}{Uri.EscapeDataString(UserPass)}", RequestMethod.GET, "");
                     if (result.Account.Message.VMCode.Equals("LG01"))
                     {
                         MainApp.LoggedUserID = result.Account.UserID;
@@ -62,7 +62,7 @@ namespace Bookworm.UserControls.ListBookByLib.PopUp
                         MainApp.UserPassword = UserPass;
                         MainApp.IsKeepLoggedIn = chkRememberLogIn.IsChecked != null ? (bool)chkRememberLogIn.IsChecked : false;
 
-                        result.Account.UserPassword = UserPass;
+                        result.Account.UserPassword = MainApp.IsKeepLoggedIn ? UserPass : null;
                         result.Account.KeepLoggedIn = chkRememberLogIn.IsChecked == true ? 1 : 0;
                         MainApp.dBSqlite.InsertAccount(result.Account, MainApp.currentLibrary.ID);
                         Window.GetWindow(this).DialogResult = true;
