@@ -157,30 +157,30 @@ namespace Bookworm.UserControls
                 case 110:
                     {
                        
-                        string text_modeX = "doexercise";
+                        string modeExam = "doexercise";
                         int questionid = -1;
                         int examid = data.Id;
-                        string exam_page = quizManager.getDbname();
+                        string dataPath = quizManager.getDbname();
                         int page = data.PageNumber;
-                        string parsedString = CustomEntity.Common.FOLDER_QUIZ_CACHE
+                        string exerciseUrl = CustomEntity.Common.FOLDER_QUIZ_CACHE
                                                                   + "\\www"
                                                                   + "\\startexercise.html?"
                                                                   + "modeExam="
-                                                                  + text_modeX
+                                                                  + modeExam
                                                                   + "&questionId="
                                                                   + questionid.ToString()
                                                                   + "&examId="
                                                                   + examid.ToString()
                                                                   + "&dataPath="
-                                                                  + exam_page
+                                                                  + dataPath
                                                                   + "&bookname="
                                                                   + MainApp.currentProCode
                                                                   + "&page="
                                                                   + page.ToString()
                                                                   + "#questionintro";
-                        var ulr = new BrowserForm(parsedString);
+                        var browserForm = new BrowserForm(exerciseUrl);
                         GoToPage(data.PageNumber, 0);
-                        ulr.ShowDialog();
+                        browserForm.ShowDialog();
                         break;
                     }
                 default:
@@ -530,29 +530,29 @@ namespace Bookworm.UserControls
 
                 case 110:
                     {
-                        string text_modeX = "doexercise";
+                        string modeExam = "doexercise";
                         int questionid = -1;
                         int examid = data.Id;
-                        string exam_page = quizManager.getDbname();
+                        string dataPath = quizManager.getDbname();
                         int page = currentPageView - 1;
-                        string parsedString = CustomEntity.Common.FOLDER_QUIZ_CACHE
+                        string exerciseUrl = CustomEntity.Common.FOLDER_QUIZ_CACHE
                                                                    + "\\www"
                                                                    + "\\startexercise.html?"
                                                                    + "modeExam="
-                                                                   + text_modeX
+                                                                   + modeExam
                                                                    + "&questionId="
                                                                    + questionid.ToString()
                                                                    + "&examId="
                                                                    + examid.ToString()
                                                                    + "&dataPath="
-                                                                   + exam_page
+                                                                   + dataPath
                                                                    + "&bookname="
                                                                    + MainApp.currentProCode
                                                                    + "&page="
                                                                    + page.ToString()
                                                                    + "#questionintro";
-                        var ulr = new BrowserForm(parsedString);
-                        ulr.ShowDialog();
+                        var browserForm = new BrowserForm(exerciseUrl);
+                        browserForm.ShowDialog();
                         break;
                     }
                 default:
@@ -903,8 +903,8 @@ namespace Bookworm.UserControls
 
         private void ConfigcurrentPercent()
         {
-            var tempValue = (double)System.Windows.SystemParameters.WorkArea.Height / (double)728;
-            currentPercent = (float)((currentPercent) * Single.Parse(tempValue.ToString("0.0000")));
+            var heightRatio = System.Windows.SystemParameters.WorkArea.Height / 728;
+            currentPercent = currentPercent * Single.Parse(heightRatio.ToString("0.0000"));
         }
 
         private void ContentVideo_OnMouseDown(object sender, MouseButtonEventArgs e)
@@ -1300,8 +1300,8 @@ namespace Bookworm.UserControls
                 {
                     if (sender is StackPanel)
                     {
-                        StackPanel temp = ((StackPanel)sender);
-                        string name = temp.Name;
+                        StackPanel notePanel = ((StackPanel)sender);
+                        string name = notePanel.Name;
                         long id = long.Parse(name.Substring(4, name.Length - 4));
                         var note = MainApp.dBSqlite.SelectNoteByID(id);
                         var popup = new ucAddNote(this, new Point(double.Parse(note.X.ToString()), double.Parse(note.Y.ToString())), note.NoteText, note.ID, note.Mode);
@@ -1323,17 +1323,17 @@ namespace Bookworm.UserControls
                 {
                     if (sender is StackPanel)
                     {
-                        StackPanel temp = ((StackPanel)sender);
+                        StackPanel notePanel = ((StackPanel)sender);
                         Point currentPoint = e.GetPosition(displayBookPanel);
 
-                        string name = temp.Name;
+                        string name = notePanel.Name;
                         long id = long.Parse(name.Substring(4, name.Length - 4));
 
                         var note = MainApp.dBSqlite.SelectNoteByID(id);
                         double X = currentPoint.X - 20;
                         double Y = currentPoint.Y - 20;
-                        Canvas.SetLeft(temp, X);
-                        Canvas.SetTop(temp, Y);
+                        Canvas.SetLeft(notePanel, X);
+                        Canvas.SetTop(notePanel, Y);
                         _isDraging = true;
                     }
                 }
@@ -1352,10 +1352,10 @@ namespace Bookworm.UserControls
                 {
                     if (sender is StackPanel)
                     {
-                        StackPanel temp = ((StackPanel)sender);
+                        StackPanel notePanel = ((StackPanel)sender);
                         Point currentPoint = e.GetPosition(displayBookPanel);
 
-                        string name = temp.Name;
+                        string name = notePanel.Name;
                         long NoteId = long.Parse(name.Substring(4, name.Length - 4));
 
                         var note = MainApp.dBSqlite.SelectNoteByID(NoteId);
@@ -1710,9 +1710,9 @@ namespace Bookworm.UserControls
         {
             ChangeFile = true;
             SaveHighlight();
-            ProductPdf temps = (ProductPdf)this.SelectFile.SelectedItem;
-            CurrentItem = temps;
-            pdfrender.Posittion = temps.FileTitle;
+            ProductPdf selectedFile = (ProductPdf)this.SelectFile.SelectedItem;
+            CurrentItem = selectedFile;
+            pdfrender.Posittion = selectedFile.FileTitle;
             loadBookReader();
         }
         double beforeWidth, beforeHeight;

@@ -8,7 +8,7 @@ using Bookworm.Utils;
 namespace Bookworm.UserControls.Ereader.Popup
 {
     /// <summary>
-    /// Interaction logic for ClickContentView.xaml
+    /// Interaction logic for ClickContentViewer.xaml
     /// </summary>
     public partial class ClickContentViewer : Window
     {
