@@ -431,8 +431,7 @@ namespace Bookworm.UserControls.Book
 
                 if (!string.IsNullOrEmpty(txtComment.Text))
                 {
-                    var url = MainApp.currentLibrary.Domain;
-                    var urlPostComment = string.Format("{0}{1}", url, "/InsertEdataComment");
+                    var urlPostComment = string.Format("{0}{1}", MainApp.currentLibrary.Domain, "/InsertEdataComment");
                     dynamic data = new JObject();
                     data.EDATA_FILE_ID = _productID;
                     data.PATRON_ID = MainApp.LoggedUserID;
@@ -634,7 +633,7 @@ namespace Bookworm.UserControls.Book
             {
                 for (int i = 0; i < product.ProductPdfs.Count; i++)
                 {
-                    String url_pdf, url_data, url_exer, url_json;
+                    String url_datazip, url_metadata, url_exer, linkDataZip;
                     if (product.ProductPdfs[i].HaveZip == 0)
                     {
                         string linkDownload = string.Format("{0}{1}/{2}/{3}/{4}/{5}/{6}/{7}", product.ProductPdfs[i].Url,
@@ -684,15 +683,15 @@ namespace Bookworm.UserControls.Book
 
 
                     }
-                    url_pdf = string.Empty;
-                    url_data = string.Empty;
+                    url_datazip = string.Empty;
+                    url_metadata = string.Empty;
                     url_exer = string.Empty;
                     if (this.pnlExtendFile.Visibility == Visibility.Visible)
                     {
                         if (this.chkExtendDatas.IsChecked ?? false)
                         {
-                            url_data = (product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Metadata/Zip")) != null) ? product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Metadata/Zip")).Url : string.Empty;
-                            url_pdf = (product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Data/Zip")) != null) ? product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Data/Zip")).Url : string.Empty;
+                            url_metadata = (product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Metadata/Zip")) != null) ? product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Metadata/Zip")).Url : string.Empty;
+                            url_datazip = (product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Data/Zip")) != null) ? product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Data/Zip")).Url : string.Empty;
                         }
                         if (this.chkQuiz.IsChecked ?? false)
                         {
@@ -700,17 +699,17 @@ namespace Bookworm.UserControls.Book
                             url_exer = (product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Quiz/Zip")) != null) ? product.ProductDatas.FirstOrDefault(x => x.Type.Equals("Quiz/Zip")).Url : string.Empty;
                         }
                     }
-                    url_json = string.Empty;
-                    if (!string.IsNullOrEmpty(url_data))
+                    linkDataZip = string.Empty;
+                    if (!string.IsNullOrEmpty(url_metadata))
                     {
-                        url_json = string.Format("{0}{1}/{2}/{3}/{4}/{5}/{6}/{7}", url_pdf, product.ProductCode, _uniqueNameDevice, "APPWINDOW.1.0", MainApp.LoggedUserToken, MainApp.LoggedUserName, MainApp.currentLibrary.ID, MainApp.currentLibrary.DonViID);
-                        string linkEXD = string.Format("{0}{1}/{2}/{3}/{4}/{5}/{6}/{7}", url_data, product.ProductCode, _uniqueNameDevice, "APPWINDOW.1.0", MainApp.LoggedUserToken, MainApp.LoggedUserName, MainApp.currentLibrary.ID, MainApp.currentLibrary.DonViID);
+                        linkDataZip = string.Format("{0}{1}/{2}/{3}/{4}/{5}/{6}/{7}", url_datazip, product.ProductCode, _uniqueNameDevice, "APPWINDOW.1.0", MainApp.LoggedUserToken, MainApp.LoggedUserName, MainApp.currentLibrary.ID, MainApp.currentLibrary.DonViID);
+                        string linkEXD = string.Format("{0}{1}/{2}/{3}/{4}/{5}/{6}/{7}", url_metadata, product.ProductCode, _uniqueNameDevice, "APPWINDOW.1.0", MainApp.LoggedUserToken, MainApp.LoggedUserName, MainApp.currentLibrary.ID, MainApp.currentLibrary.DonViID);
                         String file_name_exd = product.ProductCode + "_json.ZIP";
                         downloadbg.urlfilenameJson = FOLDER_DOWLOAD_PRODUCT + product.ProductCode + @"\" + product.ProductCode + "_json.ZIP";
                         downloadbg.Files.Add(new DownloadBackgroundWorker.FileInfo(linkEXD, file_name_exd, "json", product.ProductPdfs[i].Forder));
                         string zip_name = product.ProductCode + ".ZIP";
                         downloadbg.urlfilenameZip = FOLDER_DOWLOAD_PRODUCT + @"\" + product.ProductCode + @"\" + product.ProductCode + ".ZIP";
-                        downloadbg.Files.Add(new DownloadBackgroundWorker.FileInfo(url_json, zip_name, "zip", product.ProductPdfs[i].Forder));
+                        downloadbg.Files.Add(new DownloadBackgroundWorker.FileInfo(linkDataZip, zip_name, "zip", product.ProductPdfs[i].Forder));
                     }
                     if (!string.IsNullOrEmpty(url_exer))
                     {
@@ -933,9 +932,8 @@ namespace Bookworm.UserControls.Book
             {
                 try
                 {
-                    string userToken = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : 0.ToString();
-                    var url = MainApp.currentLibrary.Domain;
-                    String getBookRecommendUrl = String.Format("{0}{1}{2}/{3}", url, "/cbs/products/get.json/GetTopRelationBook/", bookID.ToString(), userToken);
+                    string userToken = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : "0";
+                    String getBookRecommendUrl = String.Format("{0}{1}{2}/{3}", MainApp.currentLibrary.Domain, "/cbs/products/get.json/GetTopRelationBook/", bookID.ToString(), userToken);
                     GetBookRecommendResult result = UtilContants.GetDataFromServices<GetBookRecommendResult>(getBookRecommendUrl, RequestMethod.GET, "");
                     if (result.BookRecommendResult != null && result.BookRecommendResult.Products != null && result.BookRecommendResult.Products.Count > 0)
                     {
@@ -1037,8 +1035,7 @@ namespace Bookworm.UserControls.Book
         {
             if (currentBookData != null)
             {
-                ProductDetail product = currentBookData;
-                _mainApp.RedirectToListBookDetail(product.CategoryID);
+                _mainApp.RedirectToListBookDetail(currentBookData.CategoryID);
                 _mainApp.ucHeader.PreviousUserControl = null;
             }
         }
@@ -1140,7 +1137,7 @@ namespace Bookworm.UserControls.Book
 
         private void LoadUserPolicy(string url)
         {
-            GetGroupPolicyResult policyResult = Bookworm.Utils.UtilContants.GetDataFromServices<GetGroupPolicyResult>(url.ToString(), RequestMethod.GET, "");
+            GetGroupPolicyResult policyResult = Bookworm.Utils.UtilContants.GetDataFromServices<GetGroupPolicyResult>(url, RequestMethod.GET, "");
             if (policyResult != null && policyResult.GroupPolicyResult != null)
             {
                 renewAlert = policyResult.GroupPolicyResult.EdataRenewAlert;
@@ -1156,11 +1153,11 @@ namespace Bookworm.UserControls.Book
             }
         }
 
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(newValue));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -1228,8 +1225,7 @@ namespace Bookworm.UserControls.Book
         {
             if (_parentForm is ucListBookDetail && currentBookData != null)
             {
-                ProductDetail product = currentBookData;
-                _mainApp.RedirectToListBookDetail(product.CategoryID);
+                _mainApp.RedirectToListBookDetail(currentBookData.CategoryID);
             }
             if (_parentForm is ucListBook && currentBookData != null)
             {

@@ -136,9 +136,9 @@ namespace Bookworm.UserControls.Book
                     }
                 }
 
-                this.lvListBooks.Dispatcher.Invoke((Action)(() => {
+                this.lvListBooks.Dispatcher.Invoke(() => {
                     lvListBooks.ItemsSource = listBooks;
-                }));
+                });
             }
         }
         public ViewHistoryBResult GetListBookFromService(string url, string token, string unitId)

@@ -39,7 +39,7 @@ namespace Bookworm.UserControls.ListBook
                 {
                     int pageSize = 10;
                     int libraryId = MainApp.currentLibrary.ID;
-                    string currentUserId = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : "0";
+                    string userToken = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : "0";
                     string Domain = MainApp.currentLibrary.Domain;
 
                     var categoriesResult = UtilContants.GetDataFromServices<GetCategoriesResult>($"{Domain}/cbs/products/get.json/GetCategories/{libraryId}", RequestMethod.GET, "");
@@ -48,7 +48,7 @@ namespace Bookworm.UserControls.ListBook
                         MainApp.dBSqlite.InsertCategories(categoriesResult.Categories);
                         foreach (Category category in categoriesResult.Categories)
                         {
-                            string url = $"{Domain}/cbs/products/get.json/GetAllBookByCollectionID/{category.CategoryId}/1/{pageSize}/{libraryId}/{currentUserId}";
+                            string url = $"{Domain}/cbs/products/get.json/GetAllBookByCollectionID/{category.CategoryId}/1/{pageSize}/{libraryId}/{userToken}";
                             var serviceResult = UtilContants.GetDataFromServices<ProductServiceResult>(url, RequestMethod.GET, "");
                             if (serviceResult != null && serviceResult.BookByCollectionResult != null && serviceResult.BookByCollectionResult.Products != null && serviceResult.BookByCollectionResult.Products.Count > 0)
                             {

@@ -86,9 +86,9 @@ namespace Bookworm.UserControls.ListBookByLib
         private void BtnChangePage_Click(object sender, RoutedEventArgs e)
         {
             int nextPageIdx = int.Parse(txtPageIndex.Text) - 1;
-            if (sender is Button btnNextPage)
+            if (sender is Button button)
             {
-                if (btnNextPage.Name == "btnNextPage")
+                if (button.Name == "btnNextPage")
                 {
                     nextPageIdx = nextPageIdx + 1;
                 }
@@ -117,10 +117,10 @@ namespace Bookworm.UserControls.ListBookByLib
         {
             try
             {
-                string currentUserId = "0";
+                string userToken = "0";
                 if (!string.IsNullOrEmpty(MainApp.LoggedUserToken))
                 {
-                    currentUserId = MainApp.LoggedUserToken;
+                    userToken = MainApp.LoggedUserToken;
                 }
                 string Domain = MainApp.currentLibrary.Domain;
 
@@ -163,23 +163,23 @@ namespace Bookworm.UserControls.ListBookByLib
                     this.Dispatcher.Invoke(new Action(() => { mainApp.ProcessingDialog.ShowHandlerDialog(); }));
                     int state = 0;
                     int pageSize = 20;
-                    int Language = int.Parse(MainApp.currentLibrary.ID.ToString());
+                    int libraryId = MainApp.currentLibrary.ID;
                     int order = (int)this.sortOrderBook;
-                    string currentUserId = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : "0";
+                    string userToken = !string.IsNullOrEmpty(MainApp.LoggedUserToken) ? MainApp.LoggedUserToken : "0";
                     string Domain = MainApp.currentLibrary.Domain;
-                    string str = "1=1";
-                    this.txtKeyword.Dispatcher.Invoke(() => str = (!string.IsNullOrEmpty(this.txtKeyword.Text)) ? HttpUtility.UrlDecode(this.txtKeyword.Text, System.Text.Encoding.UTF8) : "1=1");
+                    string keyword = "1=1";
+                    this.txtKeyword.Dispatcher.Invoke(() => keyword = (!string.IsNullOrEmpty(this.txtKeyword.Text)) ? HttpUtility.UrlDecode(this.txtKeyword.Text, System.Text.Encoding.UTF8) : "1=1");
 
                     List<Product> bookDatas = new List<Product>();
-                    string response = string.Empty;
+                    string url = string.Empty;
                     int count = 0;
 
                     switch (this.SearchBookMode)
                     {
                         case SearchBookMode.BOOKLIST:
                             pageSize = 20;
-                            response = $"{Domain}{"/cbs/products/Search/"}{str}{"/"}{order}{"/"}{state}{"/"}{(currentPageIndex + 1)}{"/"}{pageSize}{"/"}{Language}{"/"}{currentUserId}";
-                            var serviceResult = UtilContants.GetDataFromServices<SearchEngServiceResult>(response, RequestMethod.GET, "");
+                            url = $"{Domain}/cbs/products/Search/{keyword}/{order}/{state}/{(currentPageIndex + 1)}/{pageSize}/{libraryId}/{userToken}";
+                            var serviceResult = UtilContants.GetDataFromServices<SearchEngServiceResult>(url, RequestMethod.GET, "");
                             if (serviceResult != null)
                             {
                                 if (serviceResult.SearchResult != null && serviceResult.SearchResult.ProductList != null && serviceResult.SearchResult.ProductList.Count > 0)
@@ -193,8 +193,8 @@ namespace Bookworm.UserControls.ListBookByLib
 
                         case SearchBookMode.CATEGORY:
                             pageSize = 20;
-                            response = $"{Domain}{"/cbs/products/Search/"}{str}{"/"}{order}{"/"}{state}{"/"}{(currentPageIndex + 1)}{"/"}{pageSize}{"/"}{Language}{"/"}{currentUserId}{"/"}{selectedCategoryID}";
-                            var serviceResultByCat = UtilContants.GetDataFromServices<SearchProductServiceResult>(response, RequestMethod.GET, "");
+                            url = $"{Domain}/cbs/products/Search/{keyword}/{order}/{state}/{(currentPageIndex + 1)}/{pageSize}/{libraryId}/{userToken}/{selectedCategoryID}";
+                            var serviceResultByCat = UtilContants.GetDataFromServices<SearchProductServiceResult>(url, RequestMethod.GET, "");
                             if (serviceResultByCat != null)
                             {
                                 if (serviceResultByCat.SearchResult != null && serviceResultByCat.SearchResult.ProductList != null && serviceResultByCat.SearchResult.ProductList.Count > 0)
@@ -300,11 +300,11 @@ namespace Bookworm.UserControls.ListBookByLib
             }
         }
 
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(newValue));
+                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -34,11 +34,11 @@ namespace Bookworm.UserControls.ListBookByLib.Control
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(newValue));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -46,14 +46,14 @@ namespace Bookworm.UserControls.ListBookByLib.PopUp
             try
             {
                 string UserName = txtAccount.Text;
-                string UserPass = txtPassword.Password.ToString();
+                string UserPass = txtPassword.Password;
                 if (string.IsNullOrEmpty(UserName) || string.IsNullOrEmpty(UserPass))
                 {
                     System.Windows.MessageBox.Show(Application.Current.MainWindow, "Vui lòng nhập đủ Tên đăng nhập và mật khẩu", "Thông báo");
                 }
                 else
                 {
-                    var result = UtilContants.GetDataFromServices<AccountResult>($"{MainApp.currentLibrary.Domain}{"/loginrs/"}{Uri.EscapeDataString(UserName)}{"/"}{Uri.EscapeDataString(UserPass)}", RequestMethod.GET, "");
+                    var result = UtilContants.GetDataFromServices<AccountResult>($"{MainApp.currentLibrary.Domain}/loginrs/{Uri.EscapeDataString(UserName)}/{Uri.EscapeDataString(UserPass)}", RequestMethod.GET, "");
                     if (result.Account.Message.VMCode.Equals("LG01"))
                     {
                         MainApp.LoggedUserID = result.Account.UserID;
@@ -86,11 +86,11 @@ namespace Bookworm.UserControls.ListBookByLib.PopUp
             }
         }
 
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(newValue));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -37,11 +37,11 @@ namespace Bookworm.UserControls.ListBookByLib.PopUp
         {
             Window.GetWindow(this).Close();
         }
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(newValue));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
