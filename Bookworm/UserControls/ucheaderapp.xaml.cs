@@ -288,8 +288,7 @@ namespace Bookworm.UserControls
                     MainApp.currentProCode = currentReadingBook.BookCode;
                     MainApp.currentProName = currentReadingBook.BookName;
                     this.MainApp.mainPanel.Children.Clear();
-                    ucEreader ucReading = new ucEreader(this.MainApp);
-                    this.MainApp.mainPanel.Children.Add(ucReading);
+                    this.MainApp.mainPanel.Children.Add(new ucEreader(this.MainApp));
                     return;
                 }
                 this.MainApp.mainPanel.Children.Clear();
@@ -386,12 +385,12 @@ namespace Bookworm.UserControls
             LogoutUser();
         }
 
-        protected virtual void OnPropertyChanged(string newValue)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if (propertyChanged != null)
             {
-                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(newValue));
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -400,7 +399,7 @@ namespace Bookworm.UserControls
             this.btnBookShelf.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
             this.pnlReadingBook.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
             this.btnLibrary.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
-            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent"); ;
+            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent");
 
           if(this._libraryTheme == null || this._libraryTheme.ToolBarForegroundIcon!=1)
             {
@@ -434,7 +433,7 @@ namespace Bookworm.UserControls
             this.btnBookShelf.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
             this.pnlReadingBook.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
             this.btnLibrary.Background = this.FindResource("TransparentBlackActive") as SolidColorBrush;
-            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent"); ;
+            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent");
 
             if (this._libraryTheme == null || this._libraryTheme.ToolBarForegroundIcon != 1)
             {
@@ -463,7 +462,7 @@ namespace Bookworm.UserControls
             this.pnlReadingBook.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
             this.btnBookShelf.Background = this.FindResource("TransparentBlackActive") as SolidColorBrush;
             this.btnLibrary.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
-            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent"); ;
+            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent");
             if (this._libraryTheme == null || this._libraryTheme.ToolBarForegroundIcon != 1)
             {
                 this.txtBookShelf.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#565656");
@@ -521,7 +520,7 @@ namespace Bookworm.UserControls
             this.pnlReadingBook.Background = this.FindResource("TransparentBlackActive") as SolidColorBrush;
             this.btnLibrary.Background = this.FindResource("TransparentBlack") as SolidColorBrush;
     
-            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent"); ;
+            this.btnSelectLib.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("Transparent");
 
             if(this._libraryTheme == null || this._libraryTheme.ToolBarForegroundIcon!=1)
             {
@@ -575,8 +574,7 @@ namespace Bookworm.UserControls
 
         private void ThongTin_Click_1(object sender, RoutedEventArgs e)
         {
-            thongtin z = new thongtin();
-            z.ShowDialog();
+            new thongtin().ShowDialog();
         }
     }
 }

@@ -79,8 +79,8 @@ namespace Bookworm.UserControls.Library
                                     Domain = book.LibraryDomain,
                                     DonViID = book.DonViId
                                 };
-                                double seconLeft = DateTime.Now.Subtract(getDataDate).TotalSeconds;
-                                if (book.RemainDate.Value == -1 || (book.RemainDate.Value - seconLeft >= 0 ? book.RemainDate.Value - seconLeft : 0) != 0)
+                                double elapsedSeconds = DateTime.Now.Subtract(getDataDate).TotalSeconds;
+                                if (book.RemainDate.Value == -1 || (book.RemainDate.Value - elapsedSeconds >= 0 ? book.RemainDate.Value - elapsedSeconds : 0) != 0)
                                 {
                                     UtilContants.setCurrentLibrary(_mainApp, library);
                                     // Lấy thông tin thư viện
@@ -334,8 +334,8 @@ namespace Bookworm.UserControls.Library
             catch (Exception) { }
 
             // Lấy thông tin sách đang đọc
-            CustomEntity.Book book1 = Properties.Settings.Default.ReadingBook;
-            if (book1 != null && book.BookCode.Equals(book1.BookCode))
+            CustomEntity.Book readingBook = Properties.Settings.Default.ReadingBook;
+            if (readingBook != null && book.BookCode.Equals(readingBook.BookCode))
             {
                 _mainApp.ucHeader.CloseReadingBookTab();
             }
@@ -373,7 +373,7 @@ namespace Bookworm.UserControls.Library
 
                     // Lấy thời điểm lấy dữ liệu
                     DateTime getDataDate = !string.IsNullOrEmpty(book.GetDataDate) ? DateTime.Parse(book.GetDataDate) : DateTime.Now;
-                    double seconLeft = DateTime.Now.Subtract(getDataDate).TotalSeconds;
+                    double elapsedSeconds = DateTime.Now.Subtract(getDataDate).TotalSeconds;
 
                     string canMuonBox = String.Empty;
 
@@ -384,7 +384,7 @@ namespace Bookworm.UserControls.Library
                         double remainTimeV;
                         if (book.RemainDate.Value != -1)
                         {
-                            remainTimeV = book.RemainDate.Value >= seconLeft ? book.RemainDate.Value - seconLeft : 0;
+                            remainTimeV = book.RemainDate.Value >= elapsedSeconds ? book.RemainDate.Value - elapsedSeconds : 0;
                         }
                         else
                         {
@@ -617,8 +617,8 @@ namespace Bookworm.UserControls.Library
                             catch (Exception) { }
 
                             // Lấy thông tin sách đang đọc
-                            CustomEntity.Book book1 = Properties.Settings.Default.ReadingBook;
-                            if (book1 != null && book.BookCode.Equals(book1.BookCode))
+                            CustomEntity.Book readingBook = Properties.Settings.Default.ReadingBook;
+                            if (readingBook != null && book.BookCode.Equals(readingBook.BookCode))
                             {
                                 _mainApp.ucHeader.CloseReadingBookTab();
                             }

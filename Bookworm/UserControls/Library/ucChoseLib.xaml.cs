@@ -44,10 +44,10 @@ namespace Bookworm.UserControls.Library
         private void DockPanel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
 
-            var parent = (FrameworkElement)sender;
-            if (parent.DataContext is CustomEntity.Library)
+            var element = (FrameworkElement)sender;
+            if (element.DataContext is CustomEntity.Library)
             {
-                var library = (CustomEntity.Library)parent.DataContext;
+                var library = (CustomEntity.Library)element.DataContext;
                 MainApp.dBSqlite.UpdatetLibrariesChoosed(library);
                 GetLibraryChoose();
                 if (MainApp.currentLibrary == null || (library.ID != MainApp.currentLibrary.ID))
@@ -117,8 +117,7 @@ namespace Bookworm.UserControls.Library
         /// </summary>
         private void GetLibraryChoose()
         {
-            var libraryResult = MainApp.dBSqlite.GetLibraries();
-            lvLibraryCurrent.ItemsSource = libraryResult;
+            lvLibraryCurrent.ItemsSource = MainApp.dBSqlite.GetLibraries();
         }
         private void InsertLibraryFromService(LibraryResult libraryResult)
         {
@@ -136,10 +135,10 @@ namespace Bookworm.UserControls.Library
         {
             try
             {
-                Button parent = (Button)sender;
-                if (parent.DataContext is CustomEntity.Library)
+                Button button = (Button)sender;
+                if (button.DataContext is CustomEntity.Library)
                 {
-                    var library = (CustomEntity.Library)parent.DataContext;
+                    var library = (CustomEntity.Library)button.DataContext;
                     MainApp.dBSqlite.DeleteLib(library.ID);
                     GetLibraryChoose();
                 }
