@@ -15,7 +15,7 @@ using Bookworm.AppCode;
 namespace Bookworm.UserControls.ListBookByLib.PopUp
 {
     /// <summary>
-    /// Interaction logic for usthongtin.xaml
+    /// Interaction logic for thongtin.xaml
     /// </summary>
     public partial class thongtin : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
     {
